@@ -36,9 +36,7 @@ namespace batterymeter
                 Module1.SetWindowPos((HWND__*)base.Handle.ToPointer(), 0, Module1.horizSpacer, (this.screenH - Module1.vertSpacer) - base.Height, 30, 140, 4);
             }
             else {
-                // On the right side the left edge sits horizSpacer from the screen edge. The
-                // window's own 30-pixel width is not subtracted.
-                Module1.SetWindowPos((HWND__*)base.Handle.ToPointer(), 0, this.screenW - Module1.horizSpacer, (this.screenH - Module1.vertSpacer) - base.Height, 30, 140, 4);
+                Module1.SetWindowPos((HWND__*)base.Handle.ToPointer(), 0, (this.screenW - Module1.horizSpacer) - base.Width, (this.screenH - Module1.vertSpacer) - base.Height, 30, 140, 4);
             }
         }
 
@@ -148,8 +146,7 @@ namespace batterymeter
                     flag = true;
                 }
             }
-            // Only the width is compared. A height-only change does not reposition the meter.
-            if (this.screenW != Module1.GetSystemMetrics(0)) {
+            if ((this.screenW != Module1.GetSystemMetrics(0)) || (this.screenH != Module1.GetSystemMetrics(1))) {
                 this.positionMeter();
             }
             double avg = this.avgRGBunder();
@@ -184,6 +181,43 @@ namespace batterymeter
         /// </summary>
         private void timerLoFreq_Tick(object sender, EventArgs e) {
             this.Invalidate();
+        }
+
+        private unsafe void updateBattery() {
+            _SYSTEM_POWER_STATUS status;
+            Module1.GetSystemPowerStatus(&status);
+            this.battAC = status.ACLineStatus;
+            this.battPct = status.BatteryLifePercent;
+            this.remTotSecs = status.BatteryLifeTime;
+            this.remHrs = this.remTotSecs / 3600;
+            this.remMin = (this.remTotSecs % 3600) / 60;
+            this.systrayHigh.Visible = this.battPct > 66;
+            this.systrayMed.Visible = (this.battPct > 33) && (this.battPct <= 66);
+            this.systrayLow.Visible = this.battPct <= 33;
+        }
+
+        private double avgRGBunder() {
+            Rectangle bounds = base.Bounds;
+            Bitmap bitmap = new Bitmap(bounds.Width, bounds.Height);
+            Graphics graphics = Graphics.FromImage(bitmap);
+            graphics.CopyFromScreen(bounds.Location, Point.Empty, bounds.Size);
+            graphics.Dispose();
+            double sum = 0.0;
+            for (int i = 0; i < bounds.Width; i++) {
+                for (int j = 0; j < bounds.Height; j++) {
+                    sum += bitmap.GetPixel(i, j).GetBrightness();
+                }
+            }
+            bitmap.Dispose();
+            return sum / (bounds.Width * bounds.Height);
+        }
+
+        private void systrayDoubleClick(object sender, MouseEventArgs e) {
+            if ((this.config == null) || this.config.IsDisposed) {
+                this.config = new Configure();
+            }
+            this.config.Show();
+            this.config.Activate();
         }
 
         private void systrayHigh_MouseDoubleClick(object sender, MouseEventArgs e) {

@@ -2,6 +2,7 @@ namespace batterymeter
 {
     using System;
     using System.ComponentModel;
+    using System.Diagnostics;
     using System.Drawing;
     using System.Windows.Forms;
 
@@ -113,6 +114,20 @@ namespace batterymeter
             this.Text = "Battery Meter: expired license key";
             base.ResumeLayout(false);
             base.PerformLayout();
+        }
+
+        private void buttonOK_Click(object sender, EventArgs e) {
+            if (LicenseServer.Check(this.textBox1.Text)) {
+                Application.UserAppDataRegistry.SetValue("key", this.textBox1.Text);
+                base.DialogResult = DialogResult.OK;
+            }
+            else {
+                MessageBox.Show("The key is not valid.", "Battery Meter");
+            }
+        }
+
+        private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
+            Process.Start(this.linkLabel1.Text);
         }
 
         /// <summary>
