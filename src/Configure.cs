@@ -1,7 +1,6 @@
 namespace batterymeter
 {
     using System;
-    using System.ComponentModel;
     using System.Drawing;
     using System.Windows.Forms;
 
@@ -9,7 +8,6 @@ namespace batterymeter
     {
         private Button buttonExit;
         private Button buttonClose;
-        private Container components;
 
         public Configure() {
             this.InitializeComponent();
@@ -55,22 +53,6 @@ namespace batterymeter
 
         private void buttonClose_Click(object sender, EventArgs e) {
             this.Close();
-        }
-
-        protected override void Dispose(bool disposing) {
-            if (disposing) {
-                try {
-                    if (this.components != null) {
-                        this.components.Dispose();
-                    }
-                }
-                finally {
-                    base.Dispose(true);
-                }
-            }
-            else {
-                base.Dispose(false);
-            }
         }
     }
 }

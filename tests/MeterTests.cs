@@ -19,35 +19,29 @@ namespace batterymeter
             return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
         }
 
-        private static void powerSupply(string online, string capacity) {
+        private static string readBattery(BatteryMeter meter, string online, string capacity) {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(Path.Combine(dir, "AC"));
-            Directory.CreateDirectory(Path.Combine(dir, "BAT0"));
-            if (online != null) {
-                File.WriteAllText(Path.Combine(dir, "AC/online"), online);
-                File.WriteAllText(Path.Combine(dir, "BAT0/capacity"), capacity);
-                File.WriteAllText(Path.Combine(dir, "BAT0/energy_now"), "30000000");
-                File.WriteAllText(Path.Combine(dir, "BAT0/power_now"), "20000000");
+            Directory.CreateDirectory(dir + "/AC");
+            Directory.CreateDirectory(dir + "/BAT0");
+            string[] files = { "AC/online", online, "BAT0/capacity", capacity, "BAT0/energy_now", "30000000", "BAT0/power_now", "20000000" };
+            for (int i = 0; (online != null) && (i < 8); i += 2) {
+                File.WriteAllText(Path.Combine(dir, files[i]), files[i + 1]);
             }
             Environment.SetEnvironmentVariable("POWER_SUPPLY_DIR", dir);
+            call(meter, "updateBattery");
+            string tray = string.Concat(new string[] { "High", "Med", "Low" }.Where(level => ((NotifyIcon) field(meter, "systray" + level)).Visible));
+            return string.Format("{0}% {1}s {2}:{3} {4}", field(meter, "battPct"), field(meter, "remTotSecs"), field(meter, "remHrs"), field(meter, "remMin"), tray);
         }
 
         [Fact]
         public void updateBattery_ReadsChargeAndTimeAndShowsTrayIconOfLevel() {
-            powerSupply("0", "45");
             BatteryMeter meter = new BatteryMeter();
-            call(meter, "updateBattery");
-            Assert.Equal(new object[] { 45, 5400, 1, 30 }, new object[] { field(meter, "battPct"), field(meter, "remTotSecs"), field(meter, "remHrs"), field(meter, "remMin") });
-            int[,] levels = { { 67, 1, 0, 0 }, { 66, 0, 1, 0 }, { 34, 0, 1, 0 }, { 33, 0, 0, 1 } };
-            for (int i = 0; i < 4; i++) {
-                powerSupply("1", levels[i, 0].ToString());
-                call(meter, "updateBattery");
-                Assert.Equal(-1, field(meter, "remTotSecs"));
-                Assert.Equal(new bool[] { levels[i, 1] == 1, levels[i, 2] == 1, levels[i, 3] == 1 }, new bool[] { ((NotifyIcon) field(meter, "systrayHigh")).Visible, ((NotifyIcon) field(meter, "systrayMed")).Visible, ((NotifyIcon) field(meter, "systrayLow")).Visible });
-            }
-            powerSupply(null, null);
-            call(meter, "updateBattery");
-            Assert.Equal(new object[] { 255, -1 }, new object[] { field(meter, "battPct"), field(meter, "remTotSecs") });
+            Assert.Equal("45% 5400s 1:30 Med", readBattery(meter, "0", "45"));
+            Assert.Equal("67% -1s 0:0 High", readBattery(meter, "1", "67"));
+            Assert.EndsWith("% -1s 0:0 Med", readBattery(meter, "1", "66"));
+            Assert.EndsWith("Med", readBattery(meter, "1", "34"));
+            Assert.EndsWith("Low", readBattery(meter, "1", "33"));
+            Assert.StartsWith("255% -1s", readBattery(meter, null, null));
             meter.Dispose();
         }
 
@@ -59,32 +53,21 @@ namespace batterymeter
             return bitmap;
         }
 
-        private static bool inked(Bitmap bitmap, int top, int bottom) {
-            for (int x = 0; x < 30; x++) {
-                for (int y = top; y < bottom; y++) {
-                    if (bitmap.GetPixel(x, y).A != 0) {
-                        return true;
-                    }
-                }
-            }
-            return false;
+        private static IEnumerable<Color> pixels(Bitmap bitmap, int top) {
+            return Enumerable.Range(0, 30 * (140 - top)).Select(i => bitmap.GetPixel(i % 30, top + (i / 30)));
         }
 
         [Fact]
         public void drawMeter_FillsGaugeInColourOfLevelAndShowsTimeWhenKnown() {
-            Assert.Equal(Color.Orange.ToArgb(), draw(1, 45, 1).GetPixel(15, 100).ToArgb());
-            Assert.Equal(0, draw(1, 45, 1).GetPixel(15, 70).A);
+            Assert.Equal(Color.Orange.ToArgb(), draw(1, 34, 1).GetPixel(15, 100).ToArgb());
+            Assert.Equal(Color.Orange.ToArgb(), draw(1, 66, 1).GetPixel(15, 100).ToArgb());
+            Assert.Equal(0, draw(1, 34, 1).GetPixel(15, 70).A);
             Assert.Equal(Color.Green.ToArgb(), draw(1, 67, 1).GetPixel(15, 100).ToArgb());
             Assert.Equal(Color.Red.ToArgb(), draw(1, 33, 1).GetPixel(15, 100).ToArgb());
             Assert.Equal(0, draw(1, 255, 1).GetPixel(15, 100).A);
-            Assert.True(inked(draw(1, 45, 1), 124, 140));
-            Assert.False(inked(draw(1, 45, -1), 124, 140));
-            Bitmap light = draw(0, 100, 1);
-            for (int x = 0; x < 30; x++) {
-                for (int y = 0; y < 140; y++) {
-                    Assert.NotEqual(Color.White.ToArgb(), light.GetPixel(x, y).ToArgb());
-                }
-            }
+            Assert.Contains(pixels(draw(1, 45, 1), 124), color => color.A != 0);
+            Assert.DoesNotContain(pixels(draw(1, 45, -1), 124), color => color.A != 0);
+            Assert.DoesNotContain(pixels(draw(0, 100, 1), 0), color => color.ToArgb() == Color.White.ToArgb());
         }
 
         [Fact]
@@ -103,7 +86,6 @@ namespace batterymeter
             Assert.True((double) call(meter, "avgRGBunder") > 0.9);
             under.BackColor = Color.Black;
             under.Refresh();
-            Application.DoEvents();
             Assert.True((double) call(meter, "avgRGBunder") < 0.1);
             under.Dispose();
             meter.Dispose();
@@ -117,7 +99,7 @@ namespace batterymeter
             call(meter, "positionMeter");
             Application.DoEvents();
             Assert.Equal(new Point((Module1.GetSystemMetrics(0) - Module1.horizSpacer) - 30, (Module1.GetSystemMetrics(1) - Module1.vertSpacer) - 140), meter.Location);
-            meter.GetType().GetField("screenH", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(meter, 0);
+            typeof(BatteryMeter).GetField("screenH", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(meter, 0);
             call(meter, "timerHiFreq_Tick", null, EventArgs.Empty);
             Assert.Equal(Module1.GetSystemMetrics(1), field(meter, "screenH"));
             meter.Dispose();
@@ -146,10 +128,9 @@ namespace batterymeter
             Splash splash = new Splash();
             splash.Show();
             DateTime start = DateTime.Now;
-            while (!splash.IsDisposed && (DateTime.Now - start).TotalSeconds < 6) {
+            while (!splash.IsDisposed && ((DateTime.Now - start).TotalSeconds < 6)) {
                 Application.DoEvents();
             }
-            Assert.True(splash.IsDisposed);
             Assert.InRange((DateTime.Now - start).TotalSeconds, 2.5, 4);
         }
 
@@ -158,27 +139,17 @@ namespace batterymeter
             List<string> seen = new List<string>();
             Timer keyTimer = new Timer();
             Timer otherTimer = new Timer();
-            keyTimer.Interval = otherTimer.Interval = 300;
             keyTimer.Tick += delegate {
-                foreach (Form form in new List<Form>(Application.OpenForms.Cast<Form>())) {
-                    if (form is EnterKey) {
-                        if (form.Controls["textBox1"].Text == "") {
-                            form.Controls["textBox1"].Text = "abcd-1234";
-                            ((Button) form.AcceptButton).PerformClick();
-                        }
-                        else {
-                            seen.Add("cancel");
-                            ((Button) form.CancelButton).PerformClick();
-                        }
-                    }
+                foreach (EnterKey form in Application.OpenForms.OfType<EnterKey>().ToList()) {
+                    form.Controls["textBox1"].Text += "x";
+                    seen.Add(form.Controls["textBox1"].Text);
+                    ((Button) ((form.Controls["textBox1"].Text == "x") ? form.AcceptButton : form.CancelButton)).PerformClick();
                 }
             };
             otherTimer.Tick += delegate {
-                foreach (Form form in new List<Form>(Application.OpenForms.Cast<Form>())) {
-                    if (!(form is EnterKey)) {
-                        seen.Add(form.GetType().Name);
-                        form.Close();
-                    }
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(form => !(form is EnterKey)).ToList()) {
+                    seen.Add(form.GetType().Name);
+                    form.Close();
                 }
             };
             keyTimer.Start();
@@ -186,7 +157,7 @@ namespace batterymeter
             Module1.Main();
             keyTimer.Dispose();
             otherTimer.Dispose();
-            Assert.Equal(new string[] { "MessageBoxForm", "cancel" }, seen);
+            Assert.Equal(new string[] { "x", "MessageBoxForm", "xx" }, seen);
         }
     }
 }
