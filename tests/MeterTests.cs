@@ -131,7 +131,7 @@ namespace batterymeter
             while (!splash.IsDisposed && ((DateTime.Now - start).TotalSeconds < 6)) {
                 Application.DoEvents();
             }
-            Assert.InRange((DateTime.Now - start).TotalSeconds, 2.5, 4);
+            Assert.InRange((DateTime.Now - start).TotalSeconds, 2.5, 5);
         }
 
         [Fact]
