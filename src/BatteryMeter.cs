@@ -131,6 +131,8 @@ namespace batterymeter
                 Module1.drawMeter(graphics, this.rgbUnderIsWhite ? 1 : 0, 0, 0, this.battPct, -1, this.remMin);
             }
             e.Graphics.DrawImageUnscaled(bitmap, 0, 0);
+            graphics.Dispose();
+            bitmap.Dispose();
         }
 
         private void timerHiFreq_Tick(object sender, EventArgs e) {

@@ -68,6 +68,16 @@ namespace batterymeter
             Assert.Contains(pixels(draw(1, 45, 1), 124), color => color.A != 0);
             Assert.DoesNotContain(pixels(draw(1, 45, -1), 124), color => color.A != 0);
             Assert.DoesNotContain(pixels(draw(0, 100, 1), 0), color => color.ToArgb() == Color.White.ToArgb());
+            BatteryMeter meter = new BatteryMeter();
+            meter.Show();
+            Application.DoEvents();
+            long before = System.Diagnostics.Process.GetCurrentProcess().WorkingSet64;
+            for (int i = 0; i < 1000; i++) {
+                meter.Refresh();
+            }
+            long grown = System.Diagnostics.Process.GetCurrentProcess().WorkingSet64 - before;
+            meter.Dispose();
+            Assert.True(grown < 10000000);
         }
 
         [Fact]
