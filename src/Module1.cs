@@ -65,12 +65,12 @@ namespace batterymeter
                 SolidBrush fillBrush = new SolidBrush(fill);
                 g.FillRectangle(fillBrush, x + 6, (y + 122) - pct, 19, pct);
                 fillBrush.Dispose();
-                g.DrawString(pct + "%", font, brush, new RectangleF((float) x, (float) y, 30f, 16f), format);
+                g.DrawString(pct + "%", font, brush, new RectangleF(x, y, 30f, 16f), format);
             }
             g.FillRectangle(brush, x + 11, y + 18, 8, 4);
             g.DrawRectangle(pen, x + 5, y + 22, 20, 100);
             if (hrs != -1) {
-                g.DrawString(hrs + ":" + min.ToString("00"), font, brush, new RectangleF((float) x, (float) (y + 124), 30f, 16f), format);
+                g.DrawString(hrs + ":" + min.ToString("00"), font, brush, new RectangleF(x, y + 124, 30f, 16f), format);
             }
             format.Dispose();
             font.Dispose();

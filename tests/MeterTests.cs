@@ -122,7 +122,7 @@ namespace batterymeter
             call(meter, "systrayDoubleClick", null, null);
             Configure config = (Configure) field(meter, "config");
             Assert.True(config.Visible);
-            ((Button) config.CancelButton).PerformClick();
+            config.CancelButton.PerformClick();
             call(meter, "timerHiFreq_Tick", null, EventArgs.Empty);
             Assert.True(config.IsDisposed && !meter.IsDisposed);
             call(meter, "systrayDoubleClick", null, null);
@@ -153,7 +153,7 @@ namespace batterymeter
                 foreach (EnterKey form in Application.OpenForms.OfType<EnterKey>().ToList()) {
                     form.Controls["textBox1"].Text += "x";
                     seen.Add(form.Controls["textBox1"].Text);
-                    ((Button) ((form.Controls["textBox1"].Text == "x") ? form.AcceptButton : form.CancelButton)).PerformClick();
+                    ((form.Controls["textBox1"].Text == "x") ? form.AcceptButton : form.CancelButton).PerformClick();
                 }
             };
             otherTimer.Tick += delegate {
