@@ -41,7 +41,7 @@ namespace batterymeter
         }
 
         public unsafe BatteryMeter() {
-            bool flag = false;
+            bool constructed = false;
             HWND__* hwnd;
             try {
                 // Sampled before InitializeComponent so the first paint already uses the right
@@ -60,10 +60,10 @@ namespace batterymeter
                 this.positionMeter();
                 this.splash = new Splash();
                 this.splash.Show();
-                flag = true;
+                constructed = true;
             }
             finally {
-                if (!flag) {
+                if (!constructed) {
                     base.Dispose(true);
                 }
             }
@@ -139,13 +139,13 @@ namespace batterymeter
             if (Module1.exitNow) {
                 this.Close();
             }
-            bool flag = false;
+            bool repaint = false;
             // Battery data is polled here only while the remaining time is unknown and the machine
             // is not on AC (battAC != 1). The repaint happens once an estimate appears.
             if ((this.remTotSecs == -1) && (this.battAC != 1)) {
                 this.updateBattery();
                 if (this.remTotSecs != -1) {
-                    flag = true;
+                    repaint = true;
                 }
             }
             if ((this.screenW != Module1.GetSystemMetrics(0)) || (this.screenH != Module1.GetSystemMetrics(1))) {
@@ -156,13 +156,13 @@ namespace batterymeter
             // or when another part of the program raised invalidateNow.
             if (this.rgbUnderIsWhite != (avg > 0.5)) {
                 this.rgbUnderIsWhite = avg > 0.5;
-                flag = true;
+                repaint = true;
             }
             else if (Module1.invalidateNow) {
                 Module1.invalidateNow = false;
-                flag = true;
+                repaint = true;
             }
-            if (flag) {
+            if (repaint) {
                 this.Invalidate();
             }
         }

@@ -20,15 +20,15 @@ namespace batterymeter
         private Container components;
 
         public EnterKey() {
-            bool flag = false;
+            bool constructed = false;
             try {
                 this.InitializeComponent();
                 // The focus request is made before the form is shown.
                 this.textBox1.Focus();
-                flag = true;
+                constructed = true;
             }
             finally {
-                if (!flag) {
+                if (!constructed) {
                     base.Dispose(true);
                 }
             }
