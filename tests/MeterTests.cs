@@ -24,7 +24,7 @@ namespace batterymeter
             Directory.CreateDirectory(dir + "/AC");
             Directory.CreateDirectory(dir + "/BAT0");
             string[] files = { "AC/online", online, "BAT0/capacity", capacity, "BAT0/energy_now", "30000000", "BAT0/power_now", "20000000" };
-            for (int i = 0; (online != null) && (i < 8); i += 2) {
+            for (int i = 0; (online != null) && (i < files.Length); i += 2) {
                 File.WriteAllText(Path.Combine(dir, files[i]), files[i + 1]);
             }
             Environment.SetEnvironmentVariable("POWER_SUPPLY_DIR", dir);
@@ -54,7 +54,7 @@ namespace batterymeter
         }
 
         private static IEnumerable<Color> pixels(Bitmap bitmap, int top) {
-            return Enumerable.Range(0, 30 * (140 - top)).Select(i => bitmap.GetPixel(i % 30, top + (i / 30)));
+            return Enumerable.Range(0, bitmap.Width * (bitmap.Height - top)).Select(i => bitmap.GetPixel(i % bitmap.Width, top + (i / bitmap.Width)));
         }
 
         [Fact]
